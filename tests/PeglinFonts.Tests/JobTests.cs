@@ -122,6 +122,12 @@ public class JobTests : PluginTest
         Assert.Equal("Patrick Hand", Contents(menu).Find("PeglinFonts_FontRow/Button/Text").GetComponent<TMP_Text>().text);
         Assert.Null(FontDropdown.Current);
         Assert.Null(menu.transform.Find("PeglinFonts_Dropdown"));
+
+        Frames(2);
+        Click("PeglinFonts_FontRow/Button");
+        Act("UICancel");
+        Assert.Null(FontDropdown.Current);
+        Assert.Equal("patrick-hand", Plugin.Current.Id);
     }
 
     [Fact]
