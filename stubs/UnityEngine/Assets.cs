@@ -61,7 +61,6 @@ namespace UnityEngine
         public int height { get; }
 
         public void SetPixel(int x, int y, Color color) => _pixels[y * width + x] = color;
-        public Color GetPixel(int x, int y) => _pixels[y * width + x];
 
         public void Apply()
         {

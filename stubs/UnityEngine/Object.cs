@@ -254,11 +254,7 @@ namespace UnityEngine
         public Vector3 localPosition { get; set; }
         public Vector3 localScale { get; set; } = new Vector3(1f, 1f, 1f);
 
-        public Transform parent
-        {
-            get => _parent;
-            set => SetParent(value);
-        }
+        public Transform parent => _parent;
 
         public Transform root => _parent == null ? this : _parent.root;
         public int childCount => Children.Count;
