@@ -33,13 +33,13 @@ namespace UnityEngine
         internal static void Sync(Behaviour b)
         {
             if (!b) return;
-            bool active = b.gameObject.activeInHierarchy;
-            if (active && !b._awoken)
+            if (b.gameObject.activeInHierarchy && !b._awoken)
             {
                 b._awoken = true;
                 Send(b, "Awake");
             }
-            bool on = b && active && b._enabled && b.gameObject.activeInHierarchy;
+            // Read again, since Awake may have switched the object or the component off.
+            bool on = b && b._enabled && b.gameObject.activeInHierarchy;
             if (on == b._on) return;
             b._on = on;
             Send(b, on ? "OnEnable" : "OnDisable");
