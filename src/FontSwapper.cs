@@ -179,8 +179,8 @@ namespace PeglinFonts
         }
 
         /// <summary>
-        /// A style change from outside is remembered as the new original, but only while the chosen weight
-        /// isn't bold; otherwise an Apply would feed our own choice straight back.
+        /// A style change from outside is remembered as the new original, unless our bold is what is on (our
+        /// legacy font with a bold weight, as in Apply); then an Apply would feed our own choice straight back.
         /// </summary>
         internal static void StyleChangedByGame(Text text)
         {
@@ -188,7 +188,8 @@ namespace PeglinFonts
             {
                 return;
             }
-            if (LegacyOriginals.TryGetValue(text, out LegacyOriginal original) && !FontWeights.IsBold(Plugin.Weight))
+            if (LegacyOriginals.TryGetValue(text, out LegacyOriginal original)
+                && !(FontLibrary.Legacy(Plugin.Current) != null && FontWeights.IsBold(Plugin.Weight)))
             {
                 original.Style = text.fontStyle;
                 LegacyOriginals[text] = original;

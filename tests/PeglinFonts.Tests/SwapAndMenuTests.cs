@@ -53,7 +53,7 @@ public class FontSwapperTests : PluginTest
     }
 
     [Fact]
-    public void LegacyStyleSetByTheGame_IsKeptUnlessTheWeightIsBold()
+    public void LegacyStyleSetByTheGame_IsKeptUnlessOurBoldIsOn()
     {
         Start();
         Set("Font", "inter");
@@ -64,6 +64,13 @@ public class FontSwapperTests : PluginTest
         legacy.fontStyle = FontStyle.Italic;
         Set("FontWeight", "3");
         Assert.Equal(FontStyle.Normal, legacy.fontStyle);
+
+        // The weight doesn't apply to the game's own font, so a bold weight keeps the game's style there.
+        Set("Font", "default");
+        Set("FontWeight", "5");
+        legacy.fontStyle = FontStyle.Italic;
+        legacy.text = "Changed";
+        Assert.Equal(FontStyle.Italic, legacy.fontStyle);
     }
 }
 
