@@ -298,10 +298,12 @@ namespace PeglinFonts
             var up = above;
             if (up == null && below != null)
             {
-                // Nothing above: Up goes where the row below used to point.
-                if (below.navigation.mode == Navigation.Mode.Explicit && below.navigation.selectOnUp != null)
+                // Nothing above: Up goes where the row below used to point, unless that is one of
+                // the new rows, linked there when the menu was last opened.
+                var belowUp = below.navigation.selectOnUp;
+                if (below.navigation.mode == Navigation.Mode.Explicit && belowUp != null && belowUp != rowSelect && belowUp != weightSelect)
                 {
-                    up = below.navigation.selectOnUp;
+                    up = belowUp;
                 }
             }
             // Still nothing: Up wraps round to the last selectable in the list.

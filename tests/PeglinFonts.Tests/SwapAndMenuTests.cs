@@ -78,7 +78,7 @@ public class FontSwapperTests : PluginTest
 public class OptionsMenuPatchTests : PluginTest
 {
     [Fact]
-    public void OpeningTheMenuAgain_AddsNoSecondRow()
+    public void OpeningTheMenuAgain_AddsNoSecondRow_AndUpFromTheTopStillWraps()
     {
         Start();
         var menu = OpenOptions();
@@ -88,6 +88,7 @@ public class OptionsMenuPatchTests : PluginTest
 
         Assert.Equal(rows, Contents(menu).childCount);
         Assert.Single(Contents(menu).Cast<Transform>(), t => t.name == OptionsMenuPatch.RowName);
+        Assert.Equal("DeleteSaveData", Contents(menu).Find(OptionsMenuPatch.RowName).GetComponent<Selectable>().navigation.selectOnUp.name);
     }
 
     [Fact]
