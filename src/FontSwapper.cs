@@ -386,10 +386,7 @@ namespace PeglinFonts
             }
             Texture atlas = target.material.HasProperty(ShaderUtilities.ID_MainTex) ? target.material.GetTexture(ShaderUtilities.ID_MainTex) : null;
             var key = new MaterialKey { Source = source, Atlas = atlas != null ? atlas : target.atlasTexture };
-            if (!Materials.TryGetValue(key, out Made made))
-            {
-                made = null;
-            }
+            Materials.TryGetValue(key, out Made made);
             if (made != null && made.Material == null)
             {
                 Materials.Remove(key); // the game tore the render material out (a scene reload); make a new one

@@ -45,10 +45,9 @@ namespace PeglinFonts
             }
 
             carousel.textItems = items;
-            // Cleared first, so Apply is the only handler on the action, whatever the copy
-            // carried.
-            carousel.changeSettingAction = null;
-            carousel.changeSettingAction = (CarouselOptionsInt.IntAction)System.Delegate.Combine(carousel.changeSettingAction, new CarouselOptionsInt.IntAction(Apply));
+            // Assigned rather than added to, so Apply is the only handler on the action, whatever
+            // the copy carried.
+            carousel.changeSettingAction = Apply;
 
             foreach (var text in GetComponentsInChildren<TMP_Text>(true))
             {
