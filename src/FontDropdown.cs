@@ -189,16 +189,16 @@ internal class FontDropdown : MonoBehaviour
         go.name = $"Font_{choice.Id}";
 
         // The row's arrow is not wanted on the items.
-        var arrow = go.transform.Find("PeglinFonts_Arrow");
+        var arrow = go.transform.Find(UiCopy.ArrowName);
         if (arrow != null) Object.DestroyImmediate(arrow.gameObject);
 
         // Only the look, the button and the layout are kept from the copy.
-        foreach (var defined in go.GetComponentsInChildren<MonoBehaviour>(true))
+        foreach (var script in go.GetComponentsInChildren<MonoBehaviour>(true))
         {
             // Every other script copied from the row is removed at once, so none of them runs on
             // an item. TMP text is a Graphic, so the text survives.
-            if (defined is Graphic || defined is Button || defined is LayoutElement) continue;
-            Object.DestroyImmediate(defined);
+            if (script is Graphic || script is Button || script is LayoutElement) continue;
+            Object.DestroyImmediate(script);
         }
 
         // Sized by the grid cell rather than the template's own height:

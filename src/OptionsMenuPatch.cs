@@ -32,7 +32,7 @@ namespace PeglinFonts
         /// <summary>
         /// Runs after PeglinKeybinds, so its Controls row (when installed) is already in the list.
         /// </summary>
-        [HarmonyAfter("PeglinKeybinds")]
+        [HarmonyAfter(Plugin.KeybindsGuid)]
         private static void Prefix(PeglinUI.SettingsMenu.OptionsMenu __instance)
         {
             // A throw out of this prefix would stop the menu's own OnEnable as well, so every
@@ -162,11 +162,10 @@ namespace PeglinFonts
                 return null;
             }
 
-            Transform panel = row.transform;
             // A new event rather than removing listeners, so the Delete Save Data handlers copied
             // with the button, persistent ones included, are all gone.
             button.onClick = new Button.ButtonClickedEvent();
-            button.onClick.AddListener(() => FontDropdown.Open(menu, panel, button));
+            button.onClick.AddListener(() => FontDropdown.Open(menu, row.transform, button));
 
             // Recoloured to the menus' tan.
             if (button.TryGetComponent<Image>(out var image))
