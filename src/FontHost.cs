@@ -1,10 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using PeglinFonts.Core;
-using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 
 namespace PeglinFonts;
 

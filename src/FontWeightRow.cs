@@ -1,4 +1,3 @@
-using System.Linq;
 using HarmonyLib;
 using PeglinFonts.Core;
 using PeglinUI.SettingsMenu.Options;

@@ -3,7 +3,6 @@ using HarmonyLib;
 using PeglinFonts.Core;
 using PeglinUI.SettingsMenu.Options;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace PeglinFonts
